@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 
 using Preactor;
-using Galririx.SC.Extend.Common.DataSource;
+using static Galririx.SC.Extend.Common.DataSource;
 using Galririx.SC.Extend.Common;
 
 namespace Galririx.SC.Extend.Mars.Model
@@ -46,7 +46,7 @@ namespace Galririx.SC.Extend.Mars.Model
 		public bool IsEmpty(DateTime t)
 		{
 			bool ret = false;
-			if(!IsFinite)
+			if(IsFinite)
 			{
 				return ret;
 			}
@@ -116,7 +116,7 @@ namespace Galririx.SC.Extend.Mars.Model
 		public double GetRestCapacity(DateTime t)
 		{
 			double ret = 0;
-			if (!IsFinite)
+			if (IsFinite)
 			{
 				return ret;
 			}
@@ -132,7 +132,7 @@ namespace Galririx.SC.Extend.Mars.Model
 		public double GetCurOccupid(DateTime t)
 		{
 			double ret = 0;
-			if (!IsFinite)
+			if (IsFinite)
 			{
 				return ret;
 			}

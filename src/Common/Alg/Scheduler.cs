@@ -20,15 +20,18 @@ namespace Galririx.SC.Extend.Mars.Alg
             //先T
             ScheduleTankWIP();
 
-            if (ScheduleKibble())
+            while (true)
             {
-            }
-            else if (SchedulePacking())
-            {
-            }
-            else
-            {
-
+                if (ScheduleKibble())
+                {
+                }
+                else if (SchedulePacking())
+                {
+                }
+                else
+                {
+                    break;
+                }
             }
 
         }
@@ -481,7 +484,7 @@ namespace Galririx.SC.Extend.Mars.Alg
                 string part1 = bom.SubPartNo;
                 double qty1 = order.QtyVolume * bom.ReqQty;
 
-                var r1 = schTanks.Where(s => s.GetCurOccupid(t) > qty1).OrderBy(s => s.GetCurOccupid(t)).FirstOrDefault();
+                var r1 = schTanks.Where(s => s.CurSchedPartNo == part1 && s.GetCurOccupid(t) > qty1).OrderBy(s => s.GetCurOccupid(t)).FirstOrDefault();
                 if (r1 == null)
                 {
                     flag = false;

@@ -19,6 +19,7 @@ namespace Galririx.SC.Extend.Mars.Model
         public Material(int record)
         {
             this.record = record;
+            PartNo = DataSource.Source.ReadFieldString(GlobalPara.material, "Part No.", record);
             MOQ = DataSource.Source.ReadFieldDouble(GlobalPara.material, "Minimum Reorder Quantity", record);
             Density = DataSource.Source.ReadFieldDouble(GlobalPara.material, "Density", record);
             IsPocket = DataSource.Source.ReadFieldBool(GlobalPara.material, "IS Pocket", record);

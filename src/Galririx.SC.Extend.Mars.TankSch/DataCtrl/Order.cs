@@ -1,5 +1,4 @@
 using Galririx.SC.Extend.Common;
-using Galririx.SC.Extend.Mars.TankSch.DataCtrl;
 using Preactor;
 using System;
 using System.Collections.Generic;
@@ -33,7 +32,7 @@ namespace Galririx.SC.Extend.Mars.Model
         private DateTime startTime;
         private DateTime endTime;
 
-        public Dictionary<string, double> RuleFieldValue;
+        public Dictionary<string, double> RuleFieldValue = new Dictionary<string, double>();
         public Order(int record)
         {
             this.record = record;

@@ -1,6 +1,7 @@
 using Galririx.SC.Extend.Common;
+using Galririx.SC.Extend.Mars.Alg;
 using Galririx.SC.Extend.Mars.Model;
-using Galririx.SC.Extend.Mars.TankSch.DataCtrl;
+using Preactor;
 using System;
 
 namespace Galririx.SC.Extend.Mars.TankSch.Api
@@ -12,6 +13,14 @@ namespace Galririx.SC.Extend.Mars.TankSch.Api
     {
         public Interface()
         {
+        }
+
+        public int Run(ref PreactorObject preactorComObject, ref object pespComObject)
+        {
+            DataSource.Source = PreactorFactory.CreatePreactorObject(preactorComObject);
+            GlobalPara.Init();
+            new Scheduler().DoCalculate();
+            return 0;
         }
     }
 }
