@@ -189,7 +189,7 @@ namespace SqlServerStandIn
                     w.Write(value);
                 }
             }
-            WriteDone(w, 0x0011, rows);
+            WriteDone(w, 0x0011, rows, 0xC1);
         }
 
         private static void BVarChar(BinaryWriter w, string text)
@@ -198,11 +198,12 @@ namespace SqlServerStandIn
             w.Write(Encoding.Unicode.GetBytes(text));
         }
 
-        private static void WriteDone(BinaryWriter w, ushort status, long rows)
+        /// <summary>SqlClient counts the rows of a DONE as affected unless its command is SELECT (0xC1).</summary>
+        private static void WriteDone(BinaryWriter w, ushort status, long rows, ushort command = 0x00)
         {
             w.Write((byte)0xFD);
             w.Write(status);
-            w.Write((ushort)0xC1);
+            w.Write(command);
             w.Write(rows);
         }
 
