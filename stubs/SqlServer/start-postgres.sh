@@ -12,4 +12,4 @@ pg_ctlcluster "$version" main status >/dev/null || pg_ctlcluster "$version" main
 su postgres -c "psql -q -c \"ALTER USER postgres PASSWORD 'postgres'\""
 su postgres -c "psql -tAc \"SELECT 1 FROM pg_database WHERE datname = 'interface'\"" | grep -q 1 \
     || su postgres -c "createdb interface"
-su postgres -c "psql -q -v ON_ERROR_STOP=1 -d interface" < schema.sql
+su postgres -c "PGOPTIONS=--client-min-messages=warning psql -q -v ON_ERROR_STOP=1 -d interface" < schema.sql
