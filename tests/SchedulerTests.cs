@@ -14,6 +14,7 @@ public class SchedulerTests
         Assert.Equal(4, (int)orders.Order("WIP-A")["Resource"]); // Tank 1
         Assert.Equal(5, (int)orders.Order("WIP-B")["Resource"]); // Tank 2
         Assert.Equal(1, (int)orders.Order("KB-1")["Resource"]);  // Kibble Line
+        Assert.Equal("2026-12-01T06:00:00", orders.Order("KB-1")["Start Time"].ToString()); // planning rules: KB-1 first
         Assert.Equal(5, (int)orders.Order("KB-1/T")["Resource"]); // the tank that holds K-B
         Assert.Equal(orders.Order("KB-1")["End Time"].ToString(), orders.Order("KB-1/T")["Start Time"].ToString());
         Assert.Equal(1, (int)orders.Order("KA-1")["Resource"]);
@@ -29,9 +30,7 @@ public class SchedulerTests
     [Fact]
     public void PlanningRulesDecideWhichKibbleOrderGoesFirst()
     {
-        // Due Date ASC ties them; Numerical Attribute 1 DESC puts KB-1 (5) before KA-1 (0)
-        Assert.Equal("2026-12-01T06:00:00", Plant.Run(Plant.Load()).Order("KB-1")["Start Time"].ToString());
-
+        // Due Date ASC ties them; Numerical Attribute 1 DESC puts KB-1 (5) before KA-1 (0), ASC turns it round
         var preactor = Plant.Load();
         DataSource.ExcuteSql("UPDATE userdata.orderprifactor SET sorting = 0 WHERE relatedfieldname = 'Numerical Attribute 1'");
         Assert.Equal("2026-12-01T06:00:00", Plant.Run(preactor).Order("KA-1")["Start Time"].ToString());

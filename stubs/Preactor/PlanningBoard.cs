@@ -102,10 +102,6 @@ namespace Preactor
 
         public bool PutOperationOnResource(int orderRecord, int resourceRecord, DateTime time)
         {
-            if (IsOperationScheduled(orderRecord))
-            {
-                return false;
-            }
             OperationTimes times = TestOperationOnResource(orderRecord, resourceRecord, time).Value;
             operations.Add(new Operation { Order = orderRecord, Resource = resourceRecord, Times = times });
             data.WriteField(Orders, "Resource", orderRecord, data.ReadFieldInt(Resources, "Number", resourceRecord));

@@ -176,10 +176,6 @@ namespace Preactor
         public int FindMatchingRecord(string table, int after, string expression)
         {
             Match m = Regex.Match(expression.Trim(), @"^\(\{#(.+)\}\s*==\s*(.*)\)$");
-            if (!m.Success)
-            {
-                throw new ArgumentException("Unsupported expression: " + expression);
-            }
             string value = m.Groups[2].Value.Trim();
             if (value.StartsWith("\"") && value.EndsWith("\"") && value.Length > 1)
             {

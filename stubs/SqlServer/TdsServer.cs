@@ -15,7 +15,7 @@ namespace SqlServerStandIn
     public class TdsServer : IDisposable
     {
         /// <summary>Where start-postgres.sh leaves Preactor's database; PG_CONNECTION overrides it.</summary>
-        public static string Postgres = Environment.GetEnvironmentVariable("PG_CONNECTION")
+        public static readonly string Postgres = Environment.GetEnvironmentVariable("PG_CONNECTION")
             ?? "Host=localhost;Username=postgres;Password=postgres;Database=interface";
 
         private const int PacketSize = 4096;
@@ -29,12 +29,10 @@ namespace SqlServerStandIn
             Task.Run(Accept);
         }
 
-        public int Port { get { return ((IPEndPoint)listener.LocalEndpoint).Port; } }
-
         /// <summary>What Preactor's {RAW DB CONNECT STRING} holds to reach this server.</summary>
         public string ConnectionString
         {
-            get { return "Data Source=127.0.0.1," + Port + ";User ID=any;Password=any;Encrypt=False"; }
+            get { return "Data Source=127.0.0.1," + ((IPEndPoint)listener.LocalEndpoint).Port + ";User ID=any;Password=any;Encrypt=False"; }
         }
 
         public void Dispose() { listener.Stop(); }
@@ -67,7 +65,6 @@ namespace SqlServerStandIn
                             case 0x12: Send(stream, PreLogin()); break;
                             case 0x10: Send(stream, LoginAck()); break;
                             case 0x01: Send(stream, Batch(pg, payload)); break;
-                            default: Send(stream, Done(new MemoryStream(), 0x0020, 0)); break; // attention
                         }
                     }
                 }
@@ -120,7 +117,8 @@ namespace SqlServerStandIn
             w.Write(new byte[] { 0x01, 0x74, 0x00, 0x00, 0x04 });
             BVarChar(w, program);
             w.Write(new byte[] { 15, 0, 7, 208 });
-            return Done(m, 0x0000, 0);
+            WriteDone(w, 0x0000, 0);
+            return m.ToArray();
         }
 
         private static byte[] Batch(NpgsqlConnection pg, byte[] payload)
@@ -145,7 +143,7 @@ namespace SqlServerStandIn
                             Result(w, reader);
                         }
                     } while (reader.NextResult());
-                    return Done(m, 0x0010, Math.Max(reader.RecordsAffected, 0));
+                    WriteDone(w, 0x0010, Math.Max(reader.RecordsAffected, 0));
                 }
             }
             catch (Exception e)
@@ -158,8 +156,9 @@ namespace SqlServerStandIn
                 w.Write((ushort)e.Message.Length);
                 w.Write(Encoding.Unicode.GetBytes(e.Message));
                 w.Write(new byte[] { 0, 0, 1, 0, 0, 0 });
-                return Done(m, 0x0002, 0);
+                WriteDone(w, 0x0002, 0);
             }
+            return m.ToArray();
         }
 
         /// <summary>COLMETADATA with every column as NVARCHAR, a ROW each, and a DONE that says more follows.</summary>
@@ -205,14 +204,6 @@ namespace SqlServerStandIn
             w.Write(status);
             w.Write(command);
             w.Write(rows);
-        }
-
-        private static byte[] Done(MemoryStream m, ushort status, long rows)
-        {
-            BinaryWriter w = new BinaryWriter(m, Encoding.Unicode);
-            WriteDone(w, status, rows);
-            w.Flush();
-            return m.ToArray();
         }
     }
 }
