@@ -13,7 +13,7 @@ namespace Galririx.SC.Extend.Common
                 ExeConfigurationFileMap map = new ExeConfigurationFileMap();
                 map.ExeConfigFilename = GlobalPara.Path + @"\Config/App.config";
                 Configuration config = ConfigurationManager.OpenMappedExeConfiguration(map, ConfigurationUserLevel.None);
-                val = config.AppSettings.Settings[settingKey].Value.ToString();
+                val = config.AppSettings.Settings[settingKey].Value;
             }
             catch (Exception e)
             {

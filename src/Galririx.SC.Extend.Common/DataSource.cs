@@ -53,7 +53,7 @@ namespace Galririx.SC.Extend.Common
                     SqlCommand command = new SqlCommand(sql, conn);
                     command.CommandTimeout = 300;
                     conn.Open();
-                    result = Convert.ToInt32(command.ExecuteNonQuery().ToString());
+                    result = command.ExecuteNonQuery();
                     conn.Close();
                     conn.Dispose();
                 }

@@ -36,7 +36,7 @@ namespace Galririx.SC.Extend.Common
             DoneOpCount=0;
             path = DataSource.Source.ParseShellString("{PATH}");
             string date = DataSource.Source.ParseShellString("{JDATE}");
-            juliaBaseTime = DateTime.Parse("1899-12-30\u00A000:00:00");
+            juliaBaseTime = DateTime.Parse("1899-12-30 00:00:00");
 
             DateTime ct = DataSource.Source.ReadFieldDateTime("Sequencer Configuration", "Sequence Time", 1);
             int historyCount = DataSource.Source.ReadFieldInt("Sequencer Configuration", "Historical Planning Horizon (Days)", 1);

@@ -10,7 +10,7 @@ namespace Galririx.SC.Extend.Common
         public static int GetLineNum()
         {
             StackTrace ss = new StackTrace(1, true);
-            return (int)(ss.GetFrame(0).GetFileLineNumber());
+            return ss.GetFrame(0).GetFileLineNumber();
         }
 
         public static void Error(string txt)

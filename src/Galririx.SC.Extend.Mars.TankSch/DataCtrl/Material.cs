@@ -25,7 +25,7 @@ namespace Galririx.SC.Extend.Mars.Model
             IsPocket = DataSource.Source.ReadFieldBool(GlobalPara.material, "IS Pocket", record);
             IsMatchPocket = DataSource.Source.ReadFieldBool(GlobalPara.material, "IsMatchPocket", record);
             BelongLine = DataSource.Source.ReadFieldInt(GlobalPara.material, "LineBelonging", record);
-            MfgTime = DataSource.Source.ReadFieldDouble(GlobalPara.product, "Quantity per Hour", record); ;
+            MfgTime = DataSource.Source.ReadFieldDouble(GlobalPara.product, "Quantity per Hour", record);
         }
         public System.Collections.Generic.List<ProductBom> listBOM;
         public System.Collections.Generic.List<string> listUpPackingPart = new System.Collections.Generic.List<string>(); //上包过程

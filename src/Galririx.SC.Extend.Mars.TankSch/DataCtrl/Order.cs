@@ -43,8 +43,7 @@ namespace Galririx.SC.Extend.Mars.Model
             key = DataSource.Source.ReadFieldInt(GlobalPara.orders, "Number", record);
             orderNo = DataSource.Source.ReadFieldString(GlobalPara.orders, "Order No.", record);
             PartNo = DataSource.Source.ReadFieldString(GlobalPara.orders, "Part No.", record);
-            int opa = DataSource.Source.ReadFieldInt(GlobalPara.orders, "Op. No.", record);
-            opNo = opa.ToString();
+            opNo = DataSource.Source.ReadFieldInt(GlobalPara.orders, "Op. No.", record).ToString();
             belongOrderKey = DataSource.Source.ReadFieldInt(GlobalPara.orders, "Belongs to Order No.", record);
             Quantity = DataSource.Source.ReadFieldDouble(GlobalPara.orders, "Quantity", record);
             Priority = DataSource.Source.ReadFieldInt(GlobalPara.orders, "Priority", record);
@@ -90,8 +89,7 @@ namespace Galririx.SC.Extend.Mars.Model
         {
             get
             {
-                bool val = DataSource.Source.ReadFieldBool(GlobalPara.orders, "Toggle Attribute 1", record);
-                return val;
+                return DataSource.Source.ReadFieldBool(GlobalPara.orders, "Toggle Attribute 1", record);
             }
         }
         public bool IsTankOrder { get { return belongOrderKey > 0; } }
@@ -175,13 +173,12 @@ namespace Galririx.SC.Extend.Mars.Model
             DateTime readyMinEndTime = ReadyTime;
             foreach (int resKey in resList)
             {
-                int r = resKey;
-                var time = DataSource.PlanningBoard.TestOperationOnResource(record, r, ReadyTime);
+                var time = DataSource.PlanningBoard.TestOperationOnResource(record, resKey, ReadyTime);
                 if (time != null && time.Value.ProcessEnd < minEndTime)
                 {
                     minEndTime = time.Value.ProcessEnd;
-                    result = r;
-                    readyMinEndTime = (time.Value.ChangeStart);
+                    result = resKey;
+                    readyMinEndTime = time.Value.ChangeStart;
                 }
             }
             ReadyTime = readyMinEndTime;
@@ -198,13 +195,12 @@ namespace Galririx.SC.Extend.Mars.Model
                 double maxLeft = 0;
                 foreach (int resKey in resList)
                 {
-                    int r = resKey;
-                    Resource resObj = ResourceContol.GetObj(r);
+                    Resource resObj = ResourceContol.GetObj(resKey);
                     if (resObj.CurSchedPartNo != this.PartNo)
                     {
                         continue;
                     }
-                    var usages = DataSource.PlanningBoard.GetSecondaryResourceUsage(this.Record, r);
+                    var usages = DataSource.PlanningBoard.GetSecondaryResourceUsage(this.Record, resKey);
                     foreach (var u in usages)
                     {
 
@@ -214,7 +210,7 @@ namespace Galririx.SC.Extend.Mars.Model
                         {
                             if (state.CurrentValue>maxLeft)
                             {
-                                result= r;
+                                result= resKey;
                                 maxLeft = state.CurrentValue;
                             }
                         }

@@ -26,21 +26,17 @@ namespace Galririx.SC.Extend.Mars.Model
 
         public static bool IsScheduled(int record)
         {
-            bool result = DataSource.PlanningBoard.IsOperationScheduled(record);
-            return result;
+            return DataSource.PlanningBoard.IsOperationScheduled(record);
         }
 
         public static int GetRecord(int key)
         {
-            int result = -1;
-            result=DataSource.Source.GetRecordNumber(GlobalPara.orders, new PrimaryKey(key));
-            return result;
+            return DataSource.Source.GetRecordNumber(GlobalPara.orders, new PrimaryKey(key));
         }
 
         public static PreactorFieldType GetType(string field)
         {
-            PreactorFieldType result = DataSource.Source.GetFieldType(GlobalPara.orders, field);
-            return result;
+            return DataSource.Source.GetFieldType(GlobalPara.orders, field);
         }
         public static List<Order> FindObjByExpression(string expression)
         {
