@@ -36,16 +36,16 @@ namespace Galririx.SC.Extend.Mars.Alg
 
         }
 
-        private void InitRuls()
+        private void InitRules()
         {
             ruleList = new List<MyRule>();
             var dt = DataSource.GetDataBySql(SqlOp.GetPlanningRules());
             foreach (System.Data.DataRow dr in dt.Rows)
             {
                 string name = dr[0].ToString();
-                int my = Convert.ToInt32(dr[1]);
+                int sorting = Convert.ToInt32(dr[1]);
                 string sort = "ASC";
-                if (my == 1)
+                if (sorting == 1)
                 {
                     sort = "DESC";
                 }
@@ -60,7 +60,7 @@ namespace Galririx.SC.Extend.Mars.Alg
             schResources = new List<Resource>();
             schTanks = new List<Resource>();
 
-            InitRuls();
+            InitRules();
 
             string expression = "({#Belongs to Order No.} == -1)";
             schOrders = OrderControl.FindObjByExpression(expression);
@@ -219,7 +219,7 @@ namespace Galririx.SC.Extend.Mars.Alg
                 }
                 unableParts.Add(r.CurSchedPartNo);
             }
-            //material calsh
+            //material clash
             List<Order> os2;
             var m = MaterialControl.FindByPartNo(r.CurSchedPartNo);
             if (m != null)
@@ -433,7 +433,7 @@ namespace Galririx.SC.Extend.Mars.Alg
                 }
             }
             //bom 主料匹配
-            var rs = schTanks.Where(s => s.GetCurOccupid(t) > 0).OrderBy(s => s.GetCurOccupid(t)).ToList();
+            var rs = schTanks.Where(s => s.GetCurOccupied(t) > 0).OrderBy(s => s.GetCurOccupied(t)).ToList();
             foreach (var r1 in rs)
             {
                 string part = r1.CurSchedPartNo;
@@ -484,7 +484,7 @@ namespace Galririx.SC.Extend.Mars.Alg
                 string part1 = bom.SubPartNo;
                 double qty1 = order.QtyVolume * bom.ReqQty;
 
-                var r1 = schTanks.Where(s => s.CurSchedPartNo == part1 && s.GetCurOccupid(t) > qty1).OrderBy(s => s.GetCurOccupid(t)).FirstOrDefault();
+                var r1 = schTanks.Where(s => s.CurSchedPartNo == part1 && s.GetCurOccupied(t) > qty1).OrderBy(s => s.GetCurOccupied(t)).FirstOrDefault();
                 if (r1 == null)
                 {
                     flag = false;
@@ -492,7 +492,7 @@ namespace Galririx.SC.Extend.Mars.Alg
                 }
                 flag = true;
 
-                var left = r1.GetCurOccupid(t);
+                var left = r1.GetCurOccupied(t);
                 left -= qty1;
                 if (left < qty1)
                 {
@@ -561,12 +561,12 @@ namespace Galririx.SC.Extend.Mars.Alg
             var readyTime = o.ReadyTime;
 
             //占用产能
-            bool sucess = DataSource.PlanningBoard.PutOperationOnResource(orderRec, resourceRec, readyTime);
-            if (sucess)
+            bool success = DataSource.PlanningBoard.PutOperationOnResource(orderRec, resourceRec, readyTime);
+            if (success)
             {
                 o.InitSchResult();
                 var r1 = ResourceContol.GetObj(resourceRec);
-                r1.AddSchedProdcut(o.PartNo, o.Quantity);
+                r1.AddSchedProduct(o.PartNo, o.Quantity);
                 r1.CapacityTime = o.EndTime;
 
                 if (o.BelongLine == 2)
@@ -591,11 +591,11 @@ namespace Galririx.SC.Extend.Mars.Alg
                     r1.TankStatusChangeTime = o.StartTime;
                 }
 
-                return sucess;
+                return success;
             }
 
             Loger.Warnning(o.OrderNo + "-" + o.OpNo + " Scheduler.PutOneOperationOnRes: 占用产能失败");
-            return sucess;
+            return success;
         }
     }
 }

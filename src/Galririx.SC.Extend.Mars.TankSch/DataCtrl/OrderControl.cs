@@ -10,18 +10,18 @@ namespace Galririx.SC.Extend.Mars.Model
 
         public static Order GetObj(int record)
         {
-            Order mat = null;
+            Order order = null;
             if (Datas.ContainsKey(record))
             {
-                mat = Datas[record];
+                order = Datas[record];
             }
             else
             {
-                mat = new Order(record);
-                mat.Init();
-                Datas.Add(record, mat);
+                order = new Order(record);
+                order.Init();
+                Datas.Add(record, order);
             }
-            return mat;
+            return order;
         }
 
         public static bool IsScheduled(int record)

@@ -74,13 +74,13 @@ namespace Galririx.SC.Extend.Mars.Model
 			}
 		}
 
-		public void AddSchedProdcut(string part, double qty)
+		public void AddSchedProduct(string part, double qty)
 		{
 			if (part == CurSchedPartNo)
 			{
 				if (!IsMetMOQ())
 				{
-					listSchedProducts.LastOrDefault().Qunatity += qty;
+					listSchedProducts.LastOrDefault().Quantity += qty;
 				}
 				else
 				{
@@ -106,7 +106,7 @@ namespace Galririx.SC.Extend.Mars.Model
 			{
 				return ret;
 			}
-			if(listSchedProducts.LastOrDefault().Qunatity + 0.1 >= material.MOQ)
+			if(listSchedProducts.LastOrDefault().Quantity + 0.1 >= material.MOQ)
 			{
 				ret = true;
 			}
@@ -129,7 +129,7 @@ namespace Galririx.SC.Extend.Mars.Model
 			return ret;
 		}
 
-		public double GetCurOccupid(DateTime t)
+		public double GetCurOccupied(DateTime t)
 		{
 			double ret = 0;
 			if (IsFinite)
@@ -162,7 +162,7 @@ namespace Galririx.SC.Extend.Mars.Model
 			get { return partNo; }
 		}
 
-		public double Qunatity
+		public double Quantity
 		{
 			get { return quantity; }
 			set { quantity = value; }
