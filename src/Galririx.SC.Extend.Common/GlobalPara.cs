@@ -49,7 +49,7 @@ namespace Galririx.SC.Extend.Common
             currentTime = ct;
 
             EnableLog = false;
-            LogLevel = 1;
+            LogLevel = (int)ELogLevel.Error;
             EnableBatchSearch = true;
             try
             {

@@ -16,7 +16,7 @@ namespace Galririx.SC.Extend.Common
         public static void Error(string txt)
         {
             if (!GlobalPara.EnableLog) return;
-            if(GlobalPara.LogLevel>=1)
+            if(GlobalPara.LogLevel >= (int)ELogLevel.Error)
             {
                 Write(txt, "Error");
             }
@@ -25,7 +25,7 @@ namespace Galririx.SC.Extend.Common
         public static void Warnning(string txt)
         {
             if (!GlobalPara.EnableLog) return;
-            if (GlobalPara.LogLevel >= 2)
+            if (GlobalPara.LogLevel >= (int)ELogLevel.Warnning)
             {
                 Write(txt, "Warnning");
             }
@@ -33,7 +33,7 @@ namespace Galririx.SC.Extend.Common
         public static void Info(string txt)
         {
             if (!GlobalPara.EnableLog) return;
-            if (GlobalPara.LogLevel >= 3)
+            if (GlobalPara.LogLevel >= (int)ELogLevel.Info)
             {
                 Write(txt, "Info");
             }
@@ -41,7 +41,7 @@ namespace Galririx.SC.Extend.Common
         public static void Debug(string txt)
         {
             if (!GlobalPara.EnableLog) return;
-            if (GlobalPara.LogLevel >= 4)
+            if (GlobalPara.LogLevel >= (int)ELogLevel.Debug)
             {
                 Write(txt, "Debug");
             }
@@ -49,7 +49,7 @@ namespace Galririx.SC.Extend.Common
         public static void Test(string txt)
         {
             if (!GlobalPara.EnableLog) return;
-            if (GlobalPara.LogLevel >= 5)
+            if (GlobalPara.LogLevel >= (int)ELogLevel.Test)
             {
                 Write(txt, "Test");
             }
